@@ -53,6 +53,8 @@ namespace LDx_Programmer
         {
             device = Device;
             InitializeComponent();
+            // The handle must exist before data can arrive, as Invoke needs it.
+            CreateHandle();
             DeviceRxBuffer = new StringBuilder();
             serialHandler = new APISerialPort.SerialReceivedEventHandler(Device_ReceivedEvent);
             device.ReceivedEvent += serialHandler;
@@ -79,8 +81,14 @@ namespace LDx_Programmer
         {
             SerialReceivedEventHandler eh = new SerialReceivedEventHandler(Device_ReceivedEvent2);
             // Invoke runs the handler on the form's thread, which owns textBox1, and waits for it
-            // to finish.
-            this.Invoke(eh, new object[] { sender, rxdata, e });
+            // to finish. Data that reaches a form as it closes is dropped.
+            try
+            {
+                this.Invoke(eh, new object[] { sender, rxdata, e });
+            }
+            catch (InvalidOperationException)
+            {
+            }
         }
 
         void Device_ReceivedEvent2(object sender, byte[] rxdata, SerialReceivedEventArgs e)
