@@ -79,7 +79,7 @@ namespace LDx_Programmer
 
         void Device_ReceivedEvent(object sender, byte[] rxdata, SerialReceivedEventArgs e)
         {
-            SerialReceivedEventHandler eh = new SerialReceivedEventHandler(Device_ReceivedEvent2);
+            SerialReceivedEventHandler eh = new SerialReceivedEventHandler(ShowReceivedLines);
             // Invoke runs the handler on the form's thread, which owns textBox1, and waits for it
             // to finish. Data that reaches a form as it closes is dropped.
             try
@@ -91,7 +91,7 @@ namespace LDx_Programmer
             }
         }
 
-        void Device_ReceivedEvent2(object sender, byte[] rxdata, SerialReceivedEventArgs e)
+        void ShowReceivedLines(object sender, byte[] rxdata, SerialReceivedEventArgs e)
         {
             foreach (byte b in rxdata)
             {
