@@ -79,12 +79,11 @@ namespace LDx_Programmer
 
         void Device_ReceivedEvent(object sender, byte[] rxdata, SerialReceivedEventArgs e)
         {
-            SerialReceivedEventHandler eh = new SerialReceivedEventHandler(ShowReceivedLines);
             // Invoke runs the handler on the form's thread, which owns textBox1, and waits for it
             // to finish. Data that reaches a form as it closes is dropped.
             try
             {
-                this.Invoke(eh, new object[] { sender, rxdata, e });
+                this.Invoke(new SerialReceivedEventHandler(ShowReceivedLines), new object[] { sender, rxdata, e });
             }
             catch (InvalidOperationException)
             {
